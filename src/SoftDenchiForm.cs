@@ -30,7 +30,7 @@ namespace PinPrintCom
 
 			// The manager needs axUCX, which exists only after InitializeComponent.
 			m_SoftDenchiMan = new SoftDenchiManager(axUCX);
-			m_SoftDenchiMan.AppName = PinUtil.PinUtil.DenchiName;
+			m_SoftDenchiMan.AppName = PinUtil.DenchiName;
 			m_SoftDenchiMan.WebUrl = "http://www.vendor.example/products/index.php?id=3";
 			m_SoftDenchiMan.SubKey = 0;
 		}

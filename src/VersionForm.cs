@@ -3,7 +3,6 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using PinUtil;
 
 namespace PinPrintCom
 {
@@ -57,7 +56,7 @@ namespace PinPrintCom
 
 		private void VersionInfoForm_Load(object sender, System.EventArgs e)
 		{
-			lblApp.Text = PinUtil.PinUtil.AppName + " " + PinUtil.PinUtil.AppVersion;
+			lblApp.Text = PinUtil.AppName + " " + PinUtil.AppVersion;
 			
 			UpdateDenchiInfo();
 		}
