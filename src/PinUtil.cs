@@ -435,8 +435,10 @@ namespace PinPrintCom
             // With nTerm = 7 and today 2011/05/20, DelDay is 2011/05/13 and that day's file is
             // deleted as well, because the comparison below is "<= 0".
             DateTime DelDay = DateTime.Today.AddDays(-nTerm);
-            //--- すべてのログファイルを処理
-            foreach (string srFile in System.IO.Directory.GetFiles(szLogFolderPath, "*.log"))
+            //--- すべてのログファイルを日付順に処理
+            string[] arFiles = System.IO.Directory.GetFiles(szLogFolderPath, "*.log");
+            Array.Sort(arFiles, StringComparer.Ordinal);
+            foreach (string srFile in arFiles)
             {
                 try
                 {
