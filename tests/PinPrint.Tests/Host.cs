@@ -30,6 +30,17 @@ namespace PinPrint.Tests
             return output.ToString();
         }
 
+        /// <summary>Runs the action and returns what it wrote to standard output.</summary>
+        public static string Capture(Action action)
+        {
+            TextWriter oldOut = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try { action(); }
+            finally { Console.SetOut(oldOut); }
+            return output.ToString();
+        }
+
         /// <summary>Builds the font DB with the example's makedb from the shipped FontDB.csv.</summary>
         public static void MakeDB()
         {
