@@ -184,7 +184,7 @@ namespace PinPrintCom.Properties
 					System.Configuration.Configuration conf = System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal);
 					Console.WriteLine(conf.FilePath);
 					//ŽæˆµÝ’èƒtƒ@ƒCƒ‹‚ª‚È‚¯‚ê‚ÎV‹K‚ÉÝ’è
-					if (!System.IO.File.Exists(conf.FilePath))
+					if (!System.IO.File.Exists(conf.FilePath) && !new Settings().IsUpgrated)
 					{
 						//•Ö‹XãƒŒƒWƒXƒgƒŠ‚ðŽQÆ‚·‚éi‚â‚Í‚è•s«‡H‚³‚»‚¤j
 						StdRateIndex = (int)RestoreSetting(REG_KEY_NAME01, StdRateIndex);

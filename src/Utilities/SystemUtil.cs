@@ -91,6 +91,9 @@ namespace Utilities
                     // xdg-open は見つからないファイルでも起動するので、ShellExecute と同じく先に確かめる
                     if (!szFile.Contains("://") && !File.Exists(szFile) && !Directory.Exists(szFile))
                         throw new FileNotFoundException(szFile);
+                    // Windows の区切り文字(MONO_IOMAP が読み替えるもの)は外のプログラムには通じない
+                    if (!szFile.Contains("://"))
+                        szFile = szFile.Replace('\\', '/');
                     psi = new ProcessStartInfo("xdg-open", "\"" + szFile + "\"");
                     psi.UseShellExecute = false;
                 }

@@ -67,6 +67,16 @@ namespace PinPrint.Tests
             };
         }
 
+        /// <summary>Presses a button of the dialog once the answer has returned, then answers the dialog.</summary>
+        public static Action<Form> Click(string button, Action<Form> then)
+        {
+            return form => form.BeginInvoke(new Action(() =>
+            {
+                ((Button)form.Controls[button]).PerformClick();
+                then(form);
+            }));
+        }
+
         private static string Describe(Form form)
         {
             // A message box draws its text itself; Mono keeps it in a private field.
