@@ -152,9 +152,9 @@ namespace PinPrintCom {
 		/// <param name="szFilePath">ロードするファイルパス</param>
 		public void LoadProductFile(string szFilePath) {
 			IniFileModel iniFile = new IniFileModel(szFilePath);
-			iniFile.WriteString("PRODUCT", "Key", ProductKey);
-			iniFile.WriteString("PRODUCT", "LicenseMode", ((int)License).ToString());
 			SetEncryptProductInf(iniFile.ReadString("PRODUCT", "Inf", ""));
+			ProductKey = iniFile.ReadString("PRODUCT", "Key", ProductKey);
+			License = (LicenseMode)int.Parse(iniFile.ReadString("PRODUCT", "LicenseMode", ((int)License).ToString()));
         }
 
 

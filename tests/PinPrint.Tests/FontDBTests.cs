@@ -83,7 +83,7 @@ namespace PinPrint.Tests
         }
 
         [Fact]
-        public void ProductInfReadsBackWhatItEncrypted()
+        public void ProductInfReadsBackWhatItEncryptedAndSaved()
         {
             ProductInfModel product = new ProductInfModel { Functions = ProductInfModel.FunctionMode.NotifyUseage, ProductKey = "AB,\"CD\"" };
             string encrypted = product.GetEncryptProductInf();
@@ -93,6 +93,14 @@ namespace PinPrint.Tests
             read.SetEncryptProductInf(encrypted);
             Assert.Equal(ProductInfModel.FunctionMode.NotifyUseage, read.Functions);
             Assert.Equal("AB,\"CD\"", read.ProductKey);
+
+            string file = Path.Combine(TempDir(), "product.ini");
+            product.License = ProductInfModel.LicenseMode.Every_Year;
+            product.SaveProductFile(file);
+            ProductInfModel loaded = new ProductInfModel();
+            loaded.LoadProductFile(file);
+            loaded.LoadProductFile(file);
+            Assert.Equal(new[] { "AB,\"CD\"", "○", "年間" }, new[] { loaded.ProductKey, loaded.GetFunctionsText(), loaded.GetLicenseText() });
 
             read.SetEncryptProductInf("not encrypted");
             Assert.Equal(ProductInfModel.FunctionMode.None, read.Functions);
