@@ -32,8 +32,11 @@ namespace PinPrint.Tests
             Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
 
-        /// <summary>Starts the add-in, runs the calls in the given UI culture and returns what was opened.</summary>
-        private static string[] Opened(string culture, Action<PinMacro> calls, out Ui ui, params Action<Form>[] answers)
+        /// <summary>
+        /// Starts the add-in, runs the calls in the given UI culture and returns what was opened,
+        /// waiting for the expected number of opens (they run apart from the add-in).
+        /// </summary>
+        private static string[] Opened(int expected, string culture, Action<PinMacro> calls, out Ui ui, params Action<Form>[] answers)
         {
             File.Delete(Record);
             ui = Ui.Run(() =>
@@ -43,8 +46,11 @@ namespace PinPrint.Tests
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo(culture);
                 calls(macro);
             }, answers);
-            Thread.Sleep(500);
-            return File.Exists(Record) ? File.ReadAllLines(Record) : new string[0];
+            string[] opened = new string[0];
+            for (int i = 0; i < 50 && opened.Length < expected; i++, Thread.Sleep(100))
+                opened = File.Exists(Record) ? File.ReadAllLines(Record) : opened;
+            Thread.Sleep(300);
+            return File.Exists(Record) ? File.ReadAllLines(Record) : opened;
         }
 
         [Fact]
@@ -70,7 +76,7 @@ namespace PinPrint.Tests
             {
                 PinMacro macro = null;
                 Ui cancelled;
-                Opened("ja-JP", m => { macro = m; m.OptionMenuProc("mniOption"); }, out cancelled,
+                Opened(0, "ja-JP", m => { macro = m; m.OptionMenuProc("mniOption"); }, out cancelled,
                     form => { change(form); ((Button)form.Controls["CancelBtn"]).PerformClick(); });
                 Assert.Equal(std + "," + bold + "," + string.Join(",", new[] { error, print, label, dialog, breaks }) + "," +
                              PinUtil.GetMessage("FontDB") + " " + PinUtil.GetMessage("Version") + ": " + DateTime.Today.ToString("yyyy.MM.dd"), shown);
@@ -78,7 +84,7 @@ namespace PinPrint.Tests
                 Assert.Equal(error, macro.IsContinueError());
 
                 Ui ok;
-                Opened("ja-JP", m => { macro = m; m.OptionMenuProc("mniOption"); }, out ok,
+                Opened(0, "ja-JP", m => { macro = m; m.OptionMenuProc("mniOption"); }, out ok,
                     form => { change(form); ((Button)form.Controls["OKBtn"]).PerformClick(); });
                 Assert.Equal(new[] { !error, !label, !print, !dialog, !breaks },
                     new[] { macro.IsContinueError(), macro.IsDispLabel(), macro.IsDispPrint(), macro.IsDispPrintDialog(), macro.IsDispPageBreaks() });
@@ -107,7 +113,7 @@ namespace PinPrint.Tests
             string app = null, state = null;
             bool chargeVisible = false;
             Ui ui;
-            Opened("ja-JP", m => m.OptionMenuProc("mniVersion"), out ui,
+            Opened(0, "ja-JP", m => m.OptionMenuProc("mniVersion"), out ui,
                 Ui.Click("btnCharge", form =>
                 {
                     app = form.Controls["lblApp"].Text;
@@ -128,7 +134,7 @@ namespace PinPrint.Tests
         public void LinksAskOutsideJapaneseAndOpenThroughTheDesktop()
         {
             Ui ui;
-            string[] opened = Opened("en-US", m =>
+            string[] opened = Opened(1, "en-US", m =>
             {
                 m.OptionMenuProc("mniHp");
                 m.OptionMenuProc("mniSuport");
@@ -138,7 +144,7 @@ namespace PinPrint.Tests
             Assert.Equal(2, ui.Seen.Count);
             Assert.Contains(PinUtil.GetMessage("Check_JapLang001"), ui.Seen[0]);
 
-            opened = Opened("ja-JP", m =>
+            opened = Opened(3, "ja-JP", m =>
             {
                 m.OptionMenuProc("mniHelp");
                 m.OptionMenuProc("mniRegUser");
@@ -157,7 +163,7 @@ namespace PinPrint.Tests
             try
             {
                 Ui ui;
-                Assert.Empty(Opened("ja-JP", m => m.OptionMenuProc("mniHelp"), out ui, Ui.Press(DialogResult.OK)));
+                Assert.Empty(Opened(0, "ja-JP", m => m.OptionMenuProc("mniHelp"), out ui, Ui.Press(DialogResult.OK)));
                 Assert.Contains(PinUtil.GetMessage("File_Not_Found", PinUtil.HelpFilePath), Assert.Single(ui.Seen));
             }
             finally
@@ -170,7 +176,7 @@ namespace PinPrint.Tests
         public void ShowLogOpensTodaysLog()
         {
             Ui ui;
-            string[] opened = Opened("en-US", m => { m.OptionMenuProc("mniShowLog"); m.ShowErrorLog(); }, out ui);
+            string[] opened = Opened(2, "en-US", m => { m.OptionMenuProc("mniShowLog"); m.ShowErrorLog(); }, out ui);
             string log = (Host.LogFolder + @"\" + DateTime.Today.ToString("yyyyMMdd") + ".log").Replace('\\', '/');
             Assert.Equal(new[] { "xdg-open " + log, "xdg-open " + log }, opened);
             Assert.Empty(ui.Seen);
@@ -180,12 +186,12 @@ namespace PinPrint.Tests
         public void ShowFontDBCsvOpensTheLoadedDBAsCsvInNotepad()
         {
             Ui ui;
-            string[] opened = Opened("ja-JP", m => m.ShowFontDBCsv(), out ui);
+            string[] opened = Opened(1, "ja-JP", m => m.ShowFontDBCsv(), out ui);
             string csv = Path.Combine(Path.GetTempPath(), PinFontDB.FONTDB_CSV_NAME);
             Assert.Equal(new[] { "notepad.exe " + csv }, opened);
             Assert.Equal(File.ReadAllLines(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FontDB.csv")), File.ReadAllLines(csv));
 
-            Assert.Empty(Opened("ja-JP", m => { File.Delete(PinUtil.FontDBFilePath); m.ShowFontDBCsv(); }, out ui, Ui.Press(DialogResult.OK)));
+            Assert.Empty(Opened(0, "ja-JP", m => { File.Delete(PinUtil.FontDBFilePath); m.ShowFontDBCsv(); }, out ui, Ui.Press(DialogResult.OK)));
             Assert.Contains(PinUtil.GetMessage("NotFound_FontDB", PinUtil.FontDBFilePath), Assert.Single(ui.Seen));
         }
 
@@ -196,7 +202,7 @@ namespace PinPrint.Tests
             object typed2 = null;
             bool same = false;
             Ui ui;
-            Opened("ja-JP", m =>
+            Opened(0, "ja-JP", m =>
             {
                 typed = m.ShowInputPasswordForm("first", "second");
                 cancelled = m.ShowInputPasswordForm("first", "second");
