@@ -89,8 +89,6 @@ namespace Microsoft.Office.Interop.Excel
 
         internal Workbooks(Application app) { m_App = app; }
 
-        public int Count { get { return m_App.m_lstBooks.Count; } }
-
         public IEnumerator GetEnumerator() { return m_App.m_lstBooks.ToList().GetEnumerator(); }
 
         /// <summary>
@@ -253,16 +251,19 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>A window by its number from 1, or by its caption (the book's name).</summary>
         public Window this[object Index]
         {
-            get
-            {
-                if (Index is int) return m_lstWindows[(int)Index - 1];
-                Window window = m_lstWindows.FirstOrDefault(w => string.Equals(w.Caption, (string)Index, StringComparison.OrdinalIgnoreCase));
-                if (window == null) throw new COMException("No window: " + Index);
-                return window;
-            }
+            get { return Find(m_lstWindows, Index, w => w.Caption); }
         }
 
         public IEnumerator GetEnumerator() { return m_lstWindows.GetEnumerator(); }
+
+        /// <summary>An item of a collection by its number from 1, or by its name.</summary>
+        internal static T Find<T>(List<T> items, object Index, Func<T, string> name)
+        {
+            if (Index is int) return items[(int)Index - 1];
+            T item = items.FirstOrDefault(i => string.Equals(name(i), (string)Index, StringComparison.OrdinalIgnoreCase));
+            if (item == null) throw new COMException("Not found: " + Index);
+            return item;
+        }
     }
 
     public class Sheets : IEnumerable
@@ -281,13 +282,7 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>A sheet by its number from 1, or by its name.</summary>
         public dynamic this[object Index]
         {
-            get
-            {
-                if (Index is int) return m_lstSheets[(int)Index - 1];
-                SheetBase sheet = m_lstSheets.FirstOrDefault(s => string.Equals(s.Name, (string)Index, StringComparison.OrdinalIgnoreCase));
-                if (sheet == null) throw new COMException("No sheet: " + Index);
-                return sheet;
-            }
+            get { return Windows.Find(m_lstSheets, Index, s => s.Name); }
         }
 
         public IEnumerator GetEnumerator() { return m_lstSheets.GetEnumerator(); }

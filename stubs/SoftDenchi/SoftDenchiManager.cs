@@ -1,6 +1,5 @@
 // Stand-in for the soft battery SDK (per-use billing). It is not the real service: it answers
 // unpaid (initialises, not charged, trial, no credit left) and its code dialog charges nothing.
-// Only a test's own call to SetChargedForTest may make it charged.
 using System.Windows.Forms;
 using AxUCXLib;
 
@@ -8,13 +7,11 @@ namespace SoftDenchi
 {
     public class SoftDenchiManager
     {
-        private readonly AxUCX m_Control;
-        private bool m_bCharged;
+        private readonly bool m_bCharged = false;
         private bool m_bInitialized;
 
         public SoftDenchiManager(AxUCX control)
         {
-            m_Control = control;
         }
 
         public string AppName { get; set; }
@@ -71,12 +68,6 @@ namespace SoftDenchi
         public void ShowInputDenchiNoDialog()
         {
             MessageBox.Show("This stand-in of the billing service accepts no code: " + GetSoftDenchiStateString(), AppName);
-        }
-
-        /// <summary>For tests only: makes the stand-in answer charged.</summary>
-        public void SetChargedForTest(bool bCharged)
-        {
-            m_bCharged = bCharged;
         }
     }
 }

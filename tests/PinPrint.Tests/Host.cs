@@ -14,20 +14,9 @@ namespace PinPrint.Tests
         public static string Example(string input, params string[] args)
         {
             TextReader oldIn = Console.In;
-            TextWriter oldOut = Console.Out;
-            StringWriter output = new StringWriter();
-            try
-            {
-                Console.SetIn(new StringReader(input));
-                Console.SetOut(output);
-                PinPrintExample.Program.Main(args);
-            }
-            finally
-            {
-                Console.SetIn(oldIn);
-                Console.SetOut(oldOut);
-            }
-            return output.ToString();
+            Console.SetIn(new StringReader(input));
+            try { return Capture(() => PinPrintExample.Program.Main(args)); }
+            finally { Console.SetIn(oldIn); }
         }
 
         /// <summary>Runs the action and returns what it wrote to standard output.</summary>
