@@ -74,11 +74,11 @@ namespace PinPrintCom
         public bool LoadIniFile(string szKeyFile)
         {
             bool bRes = false;
-            string szTmpKeyFile = Path.GetTempFileName();
             string szErrMessage = PinUtil.GetMessage("NotFound_FontDB", szKeyFile);
 
             if (File.Exists(szKeyFile))
             {
+                string szTmpKeyFile = Path.GetTempFileName();
                 try
                 {
                     // 暗号ファイルを復号化して一時ファイルに格納する
@@ -220,6 +220,7 @@ namespace PinPrintCom
                     sr.Close();
                 }
             }
+            m_lstFontSize.Sort();
 
             return true;
         }
@@ -392,9 +393,9 @@ namespace PinPrintCom
             double rTopValue = DEFAULT_RATE;
 
             szKey = CreateKey(szFont, nFromFontSize.ToString(), szStyle);
-            // A missing key sets rTopValue to 0, not DEFAULT_RATE, because TryGetValue always
-            // writes its out value.
-            m_dicResource.TryGetValue(szKey, out rTopValue);
+            // A size that this font has no row for takes DEFAULT_RATE, since TryGetValue writes 0.
+            if (!m_dicResource.TryGetValue(szKey, out rTopValue))
+                rTopValue = DEFAULT_RATE;
 
 
             // 下の行サイズ
@@ -403,7 +404,8 @@ namespace PinPrintCom
             if (nFromFontSize != nToFontSize)
             {
                 szKey = CreateKey(szFont, nToFontSize.ToString(), szStyle);
-                m_dicResource.TryGetValue(szKey, out rBottomValue);
+                if (!m_dicResource.TryGetValue(szKey, out rBottomValue))
+                    rBottomValue = DEFAULT_RATE;
             }
 
             // 間のレートを計算
@@ -418,8 +420,7 @@ namespace PinPrintCom
         // 最大・最小のフォントサイズを取得する
         public void GetNearFontSize(double rSize, ref int FromFontSize, ref int ToFontSize)
         {
-            // Assumes the list is ascending; sizes are kept in file order, so the CSV must list
-            // them from small to large per the whole file.
+            // The list is ascending: Load sorts the sizes of all fonts together.
             FromFontSize = m_lstFontSize[0];
             ToFontSize = m_lstFontSize[m_lstFontSize.Count - 1];
 

@@ -488,7 +488,7 @@ namespace PinPrintCom
             //--- 書式を解析した後の文字列
             string szBuff;
             //--- フォーマットする変数があれば、フォーマットする
-            if (args != null)
+            if (args != null && args.Length > 0)
                 szBuff = String.Format(szFormat, args);
             else
                 szBuff = szFormat;

@@ -111,7 +111,7 @@ namespace PinPrint.Tests
             Func<int, string> log = days => Path.Combine(Host.LogFolder, DateTime.Today.AddDays(-days).ToString("yyyyMMdd") + ".log");
             foreach (int days in new[] { 30, 7, 6 })
                 File.WriteAllText(log(days), "old\n");
-            string stamp = "error " + Guid.NewGuid();
+            string stamp = "error {" + Guid.NewGuid() + "}";
 
             Ui.Run(() => { Host.MakeDB(); Host.Start().Macro.OutputErrorLog(stamp); });
 

@@ -57,6 +57,7 @@ namespace PinPrint.Tests
             Assert.Equal(0.963, loaded.Resource["Arial/12/b"], 6);
             Assert.Equal(0.937, loaded.Resource["ＭＳ 明朝/10/i"], 6);
             Assert.Equal(0.923, loaded.Resource["ＭＳ 明朝/10/bi"], 6);
+            Assert.Equal((0.945 + PinFontDB.DEFAULT_RATE) / 2, loaded.GetFontRate("ＭＳ 明朝", 11, false, false), 6);
             Assert.False(changedOk);
             Assert.Single(ui.Seen);
             Assert.Contains(PinUtil.GetMessage("Failed_LoadDB_002"), ui.Seen[0]);

@@ -151,8 +151,9 @@ namespace PinPrint.Tests
                 m.OptionMenuProc("mniBuySD");
             }, out ui);
             Assert.Empty(ui.Seen);
+            // The three opens run side by side, so they may be recorded in any order.
             Assert.Equal(new[] { "xdg-open " + PinUtil.HelpFilePath, "xdg-open http://www.software-vendor.example/pittari/modules/inquirysp2/",
-                "xdg-open http://www.software-vendor.example/pittari/modules/tinyd0/index.php?id=3" }, opened);
+                "xdg-open http://www.software-vendor.example/pittari/modules/tinyd0/index.php?id=3" }.OrderBy(s => s), opened.OrderBy(s => s));
         }
 
         [Fact]
