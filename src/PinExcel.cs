@@ -1585,7 +1585,7 @@ namespace PinPrintCom {
             // written.
             while (true) {
                 szKey = string.Format(SECURITY_REGKEY, i);
-                szValueName = SystemUtil.GetRegistValue(0, szKey, SQCURITY_VALNM);
+                szValueName = SystemUtil.GetRegistValue(RegistType.Current, szKey, SQCURITY_VALNM);
                 if (string.IsNullOrEmpty(szValueName)) {
                     break;
                 }
@@ -1596,7 +1596,7 @@ namespace PinPrintCom {
             }
 
             // There wasn't it because the key registered now.
-            SystemUtil.SetRegistValue(0, szKey, SQCURITY_VALNM, szValue);
+            SystemUtil.SetRegistValue(RegistType.Current, szKey, SQCURITY_VALNM, szValue);
 
             // Delete after end.
             m_lstTrustLocationValName.Add(szKey);
@@ -1609,7 +1609,7 @@ namespace PinPrintCom {
             if (m_lstTrustLocationValName.Count > 0) {
                 foreach (string szValueName in m_lstTrustLocationValName) {
                     // The whole LocationN subkey is removed, not just its Path value.
-                    SystemUtil.RemoveRegistSubKey(0, szValueName);
+                    SystemUtil.RemoveRegistSubKey(RegistType.Current, szValueName);
                 }
             }
         }

@@ -204,14 +204,14 @@ namespace PinPrintCom.Properties
 				//•Ñ‹““®“ü‚Á‚Ä‚È‚©‚Á‚½h‚­‚«‚¤h
 				base.Save();
 				//Œã•û‘«Ý’è•Ö‹X
-				Utilities.SystemUtil.SetRegistObjValue(0, RegistorySettingSection, REG_KEY_NAME01, StdRateIndex, Microsoft.Win32.RegistryValueKind.DWord);
-				Utilities.SystemUtil.SetRegistObjValue(0, RegistorySettingSection, REG_KEY_NAME02, ContinueError.ToString(), Microsoft.Win32.RegistryValueKind.String);
-				Utilities.SystemUtil.SetRegistObjValue(0, RegistorySettingSection, REG_KEY_NAME03, DispPrint.ToString(), Microsoft.Win32.RegistryValueKind.String);
-				Utilities.SystemUtil.SetRegistObjValue(0, RegistorySettingSection, REG_KEY_NAME04, DispLabel.ToString(), Microsoft.Win32.RegistryValueKind.String);
-				Utilities.SystemUtil.SetRegistObjValue(0, RegistorySettingSection, REG_KEY_NAME05, BoldRateIndex, Microsoft.Win32.RegistryValueKind.DWord);
-				Utilities.SystemUtil.SetRegistObjValue(0, RegistorySettingSection, REG_KEY_NAME06, IsUpgrated.ToString(), Microsoft.Win32.RegistryValueKind.String);
-				Utilities.SystemUtil.SetRegistObjValue(0, RegistorySettingSection, REG_KEY_NAME07, DispPrintDialog.ToString(), Microsoft.Win32.RegistryValueKind.String);
-				Utilities.SystemUtil.SetRegistObjValue(0, RegistorySettingSection, REG_KEY_NAME08, DispPageBreaks.ToString(), Microsoft.Win32.RegistryValueKind.String);
+				Utilities.SystemUtil.SetRegistObjValue(Utilities.RegistType.Current, RegistorySettingSection, REG_KEY_NAME01, StdRateIndex, Microsoft.Win32.RegistryValueKind.DWord);
+				Utilities.SystemUtil.SetRegistObjValue(Utilities.RegistType.Current, RegistorySettingSection, REG_KEY_NAME02, ContinueError.ToString(), Microsoft.Win32.RegistryValueKind.String);
+				Utilities.SystemUtil.SetRegistObjValue(Utilities.RegistType.Current, RegistorySettingSection, REG_KEY_NAME03, DispPrint.ToString(), Microsoft.Win32.RegistryValueKind.String);
+				Utilities.SystemUtil.SetRegistObjValue(Utilities.RegistType.Current, RegistorySettingSection, REG_KEY_NAME04, DispLabel.ToString(), Microsoft.Win32.RegistryValueKind.String);
+				Utilities.SystemUtil.SetRegistObjValue(Utilities.RegistType.Current, RegistorySettingSection, REG_KEY_NAME05, BoldRateIndex, Microsoft.Win32.RegistryValueKind.DWord);
+				Utilities.SystemUtil.SetRegistObjValue(Utilities.RegistType.Current, RegistorySettingSection, REG_KEY_NAME06, IsUpgrated.ToString(), Microsoft.Win32.RegistryValueKind.String);
+				Utilities.SystemUtil.SetRegistObjValue(Utilities.RegistType.Current, RegistorySettingSection, REG_KEY_NAME07, DispPrintDialog.ToString(), Microsoft.Win32.RegistryValueKind.String);
+				Utilities.SystemUtil.SetRegistObjValue(Utilities.RegistType.Current, RegistorySettingSection, REG_KEY_NAME08, DispPageBreaks.ToString(), Microsoft.Win32.RegistryValueKind.String);
 			}
 			catch (Exception ex)
 			{
@@ -229,7 +229,7 @@ namespace PinPrintCom.Properties
 		private object RestoreSetting(string src, object def)
 		{
 			object ret = def;
-			object tmp = Utilities.SystemUtil.GetRegistObjValue(0, RegistorySettingSection, src);
+			object tmp = Utilities.SystemUtil.GetRegistObjValue(Utilities.RegistType.Current, RegistorySettingSection, src);
 			if (tmp != null)
 			{
 				if (def is bool)
