@@ -154,7 +154,7 @@ namespace PinPrintCom {
                         // On version 12 and later, the source window is activated and screen
                         // updating turned on before the print window is activated, so the display
                         // refreshes before the print or preview.
-                        if ((int)PinDefine.AddIn.GetExcelVersion() >= 12) {
+                        if (PinDefine.AddIn.GetExcelVersion() >= ExcelVersion.Excel2007) {
                             // Activate of src window.
                             xlsSrcWindow.Activate();
                             xlsApp.ScreenUpdating = true;
@@ -202,7 +202,7 @@ namespace PinPrintCom {
                         // Print of preview.
                         xlsApp.Visible = true;
                         // Waitting application is visible.
-                        if ((int)PinDefine.AddIn.GetExcelVersion() >= 15) {
+                        if (PinDefine.AddIn.GetExcelVersion() >= ExcelVersion.Excel2013) {
                             // On version 15 and later, pending window messages are processed ten
                             // times so the application becomes visible before the preview opens.
                             for (int i = 1; i <= 10; i++) System.Windows.Forms.Application.DoEvents();
@@ -217,7 +217,7 @@ namespace PinPrintCom {
 
                         // On version 11 and earlier, the active sheet is reselected and a view
                         // changed in preview is carried back to the source window.
-                        if ((int)PinDefine.AddIn.GetExcelVersion() <= 11) {
+                        if (PinDefine.AddIn.GetExcelVersion() <= ExcelVersion.Excel2003) {
                             // Select the active sheet.
                             SelectSheet(xlsPrnActiveSheet, true);
 
@@ -403,7 +403,7 @@ namespace PinPrintCom {
                     if (oPassword == null) {
                         // Version 12 and later prompt for the password before the first open. A
                         // cancelled prompt returns null and ends the print.
-                        if ((int)PinDefine.AddIn.GetExcelVersion() >= 12) {
+                        if (PinDefine.AddIn.GetExcelVersion() >= ExcelVersion.Excel2007) {
                             oPassword = ShowInputPasswordForm(xlsSrcBook.Application, PinUtil.GetMessage("FilePassword"), PinUtil.GetMessage("DispFileNameFormat", xlsSrcBook.Name));
                             if (oPassword == null) return null;
                         } else {
@@ -485,7 +485,7 @@ namespace PinPrintCom {
 
                 // Version 11 and earlier cannot save a copy under a 2007-style extension, so
                 // ConvertExtension maps such extensions to .xls.
-                if ((int)PinDefine.AddIn.GetExcelVersion() <= 11) {
+                if (PinDefine.AddIn.GetExcelVersion() <= ExcelVersion.Excel2003) {
                     szWorkFileExtnt = ConvertExtension(szWorkFileFullNm);
                 } else {
                     szWorkFileExtnt = Path.GetExtension(szWorkFileFullNm);
@@ -914,7 +914,7 @@ namespace PinPrintCom {
                     szSheetName = GetSheetName(oxlsSheet);
 
                     // In the case of Excel 2013 or later, charts are skipped.
-                    if (!(oxlsSheet is Excel.Chart) || (int)PinDefine.AddIn.GetExcelVersion() < 15) {
+                    if (!(oxlsSheet is Excel.Chart) || PinDefine.AddIn.GetExcelVersion() < ExcelVersion.Excel2013) {
                         // This information is taken out by the name of a sheet.
                         xlsPsSrc = GetPageSetup(xlsSrcBook.Sheets[szSheetName]);
 
@@ -1560,7 +1560,7 @@ namespace PinPrintCom {
         private void AddTrustedFolderPath() {
             // Trusted locations are registered only on version 14 and later. Older versions get no
             // entries, and the list stays empty.
-            if ((int)PinDefine.AddIn.GetExcelVersion() >= 14) {
+            if (PinDefine.AddIn.GetExcelVersion() >= ExcelVersion.Excel2010) {
                 // Clear one held for time being.
                 m_lstTrustLocationValName.Clear();
 
@@ -1620,7 +1620,7 @@ namespace PinPrintCom {
         /// <returns>Path of a temporary folder.</returns>
         public string GetTempFolderPath() {
             string path;
-            if ((int)PinDefine.AddIn.GetExcelVersion() >= 14) {
+            if (PinDefine.AddIn.GetExcelVersion() >= ExcelVersion.Excel2010) {
                 // On version 14 and later, the temp copy goes to a per-assembly folder under the
                 // roaming application data folder. This is the same path that AddTrustedFolderPath
                 // registers, so the copy and the macro open inside a trusted folder. Older
