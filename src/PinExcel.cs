@@ -170,7 +170,7 @@ namespace PinPrintCom {
                     }
 
                     // Confirm print or preview.
-                    if (pinMode.Equals("Print")) {
+                    if (pinMode.Equals(PinDefine.PIN_PRINT)) {
                         if (Properties.Settings.Default.DispPrintDialog) {
                             xlsDialogs = xlsApp.Dialogs;
                             xlsDialog = xlsDialogs[Excel.XlBuiltInDialog.xlDialogPrint];
@@ -198,7 +198,7 @@ namespace PinPrintCom {
                                 Type.Missing // prToFileName
                             );
                         }
-                    } else if (pinMode.Equals("Preview")) {
+                    } else if (pinMode.Equals(PinDefine.PIN_PREVIEW)) {
                         // Print of preview.
                         xlsApp.Visible = true;
                         // Waitting application is visible.

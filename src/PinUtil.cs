@@ -54,7 +54,7 @@ namespace PinPrintCom
             get
             {
                 // Relative to the add-in folder: the data folder sits next to it, one level up.
-                return Path.Combine(InstalledDirPath, @"..\PinPrintData");
+                return Path.Combine(InstalledDirPath, @"..\" + PinDefine.PRINT_DATA_DIR);
             }
         }
 
@@ -65,7 +65,7 @@ namespace PinPrintCom
         {
             get
             {
-                return Path.Combine(InstalledDirPath, "PinFont.xls");
+                return Path.Combine(InstalledDirPath, PinDefine.MACRO_FILE_NAME);
             }
         }
 
@@ -76,7 +76,7 @@ namespace PinPrintCom
         {
             get
             {
-                return Path.Combine(PinUtil.AllUsersAppPath, "FontDB");
+                return Path.Combine(PinUtil.AllUsersAppPath, PinFontDB.FONTDB_NAME);
             }
         }
         /// <summary>
@@ -86,7 +86,7 @@ namespace PinPrintCom
         {
             get
             {
-                return Path.Combine(PinUtil.AllUsersAppPath, "FontDB.inf");
+                return Path.Combine(PinUtil.AllUsersAppPath, PinFontDB.FONTDB_INF_NAME);
             }
         }
         /// <summary>
@@ -96,7 +96,7 @@ namespace PinPrintCom
         {
             get
             {
-                return Path.Combine(PinUtil.InstalledDirPath, "usersguide.pdf");
+                return Path.Combine(PinUtil.InstalledDirPath, PinDefine.USERS_GUIDE);
             }
         }
 
@@ -285,7 +285,7 @@ namespace PinPrintCom
             // Stays empty for the dialog menu items and unknown IDs, so nothing is executed for
             // them.
             string szRun = "";
-            if (menuID == "mniOption")
+            if (menuID == PinDefine.OPT_MENU_OPTION)
             {
                 using (OptionForm dlg = new OptionForm())
                 {
@@ -293,27 +293,27 @@ namespace PinPrintCom
                     dlg.ShowDialog();
                 }
             }
-            else if (menuID == "mniHelp")
+            else if (menuID == PinDefine.OPT_MENU_HELP)
             {
                 szRun = HelpFilePath;
             }
-            else if (menuID == "mniHp")
+            else if (menuID == PinDefine.OPT_MENU_HP)
             {
                 szRun = "http://www.software-vendor.example/pittari/";
             }
-            else if (menuID == "mniSuport")
+            else if (menuID == PinDefine.OPT_MENU_SUPORT)
             {
                 szRun = "http://www.software-vendor.example/pittari/modules/inquirysp1/";
             }
-            else if (menuID == "mniRegUser")
+            else if (menuID == PinDefine.OPT_MENU_REGUSER)
             {
                 szRun = "http://www.software-vendor.example/pittari/modules/inquirysp2/";
             }
-            else if (menuID == "mniBuySD")
+            else if (menuID == PinDefine.OPT_MENU_BUYSD)
             {
                 szRun = "http://www.software-vendor.example/pittari/modules/tinyd0/index.php?id=3";
             }
-            else if (menuID == "mniVersion")
+            else if (menuID == PinDefine.OPT_MENU_VERSION)
             {
                 using (VersionForm dlg = new VersionForm())
                 {
@@ -321,7 +321,7 @@ namespace PinPrintCom
                     dlg.ShowDialog();
                 }
             }
-            else if (menuID == "mniShowLog")
+            else if (menuID == PinDefine.OPT_MENU_SHOWLOG)
             {
                 //--- ログファイルを表示
                 szRun = m_szLogFilePath;
@@ -331,16 +331,16 @@ namespace PinPrintCom
             if (szRun != "")
             {
                 //--- 日本語でなかったら警告を表示してリンクを実行する
-                if (System.Threading.Thread.CurrentThread.CurrentUICulture.LCID != 1041 && menuID != "mniShowLog" &&
+                if (System.Threading.Thread.CurrentThread.CurrentUICulture.LCID != 1041 && menuID != PinDefine.OPT_MENU_SHOWLOG &&
                     MessageBox.Show(GetMessage("Check_JapLang001"), PinUtil.AppName, MessageBoxButtons.OKCancel, MessageBoxIcon.Question) != DialogResult.OK)
                 {
                     return;
                 }
                 // The last argument is false only for help; when execution fails, only help shows
                 // a message, telling apart a missing PDF from a missing viewer.
-                if (SystemUtil.FileExecute(szRun, false, false, (menuID != "mniHelp")) == false)
+                if (SystemUtil.FileExecute(szRun, false, false, (menuID != PinDefine.OPT_MENU_HELP)) == false)
                 {
-                    if (menuID == "mniHelp")
+                    if (menuID == PinDefine.OPT_MENU_HELP)
                     {
                         string szMsg = GetMessage("NotFound_AR");
                         if (File.Exists(szRun) == false)
@@ -402,7 +402,7 @@ namespace PinPrintCom
             // The file name is today's date, so each day gets its own log file and DeleteOldLog
             // can parse the name back into a date; the date is fixed when the logger is
             // initialised, not per write.
-            m_szLogFilePath = szLogFolderPath + @"\" + DateTime.Today.ToString("yyyyMMdd") + ".log";
+            m_szLogFilePath = szLogFolderPath + @"\" + DateTime.Today.ToString(PinDefine.LOGFILE_FORMAT) + PinDefine.LOG_EXT;
 
             try
             {
@@ -436,7 +436,7 @@ namespace PinPrintCom
             // deleted as well, because the comparison below is "<= 0".
             DateTime DelDay = DateTime.Today.AddDays(-nTerm);
             //--- すべてのログファイルを日付順に処理
-            string[] arFiles = System.IO.Directory.GetFiles(szLogFolderPath, "*.log");
+            string[] arFiles = System.IO.Directory.GetFiles(szLogFolderPath, "*" + PinDefine.LOG_EXT);
             Array.Sort(arFiles, StringComparer.Ordinal);
             foreach (string srFile in arFiles)
             {
@@ -446,7 +446,7 @@ namespace PinPrintCom
                     string szFileName = Path.GetFileNameWithoutExtension(srFile);
                     // A name that does not parse as yyyyMMdd throws here and is skipped by the
                     // outer catch, so other .log files in the folder are left alone.
-                    DateTime FileDay = DateTime.ParseExact(szFileName, "yyyyMMdd", null);
+                    DateTime FileDay = DateTime.ParseExact(szFileName, PinDefine.LOGFILE_FORMAT, null);
                     // ファイル名と削除対象日を比較し、古いか同じならファイルを削除
                     if (FileDay.CompareTo(DelDay) <= 0)
                     {
@@ -503,7 +503,7 @@ namespace PinPrintCom
         /// </summary>
         public static void ShowErrorLog()
         {
-            OptionMenuProc("mniShowLog");
+            OptionMenuProc(PinDefine.OPT_MENU_SHOWLOG);
         }
 
         #endregion
