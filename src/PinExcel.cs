@@ -16,7 +16,7 @@ namespace PinPrintCom {
         /// to the 14.0 registry branch.
         /// </summary>
         private const string SECURITY_REGKEY = @"Software\Microsoft\Office\14.0\Excel\Security\Trusted Locations\Location{0}";
-        private const string SQCURITY_VALNM = "Path";
+        private const string SECURITY_VALNM = "Path";
 
         private string m_szPrtFilePath;
         private int m_nSrcPageCount;
@@ -24,14 +24,14 @@ namespace PinPrintCom {
         /// <summary>
         /// This holds the full registry key paths added during the current PinPrint run.
         /// </summary>
-        private List<string> m_lstTrustLocationValName;
+        private List<string> m_lstTrustLocationKey;
 
         /// <summary>
         /// Construction.
         /// </summary>
         public PinExcel() {
             m_dicPass = new PinPassword();
-            m_lstTrustLocationValName = new List<string>();
+            m_lstTrustLocationKey = new List<string>();
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace PinPrintCom {
                         // Copy back page setup to the source book.
                         xlsApp.ScreenUpdating = false;
                         xlsApp.DisplayAlerts = false;
-                        CopyPageSetupWorkBoook(xlsSrcBook, xlsPrnSheets);
+                        CopyPageSetupWorkBook(xlsSrcBook, xlsPrnSheets);
 
                         // On version 11 and earlier, the active sheet is reselected and a view
                         // changed in preview is carried back to the source window.
@@ -901,7 +901,7 @@ namespace PinPrintCom {
         /// </summary>
         /// <param name="xlsSrcBook">Source book.</param>
         /// <param name="xlsPrnSheets">Sheet for print.</param>
-        private void CopyPageSetupWorkBoook(Excel.Workbook xlsSrcBook, Excel.Sheets xlsPrnSheets) {
+        private void CopyPageSetupWorkBook(Excel.Workbook xlsSrcBook, Excel.Sheets xlsPrnSheets) {
 
             Excel.PageSetup xlsPsSrc = null;
             Excel.PageSetup xlsPsTmp = null;
@@ -1562,7 +1562,7 @@ namespace PinPrintCom {
             // entries, and the list stays empty.
             if (PinDefine.AddIn.GetExcelVersion() >= ExcelVersion.Excel2010) {
                 // Clear one held for time being.
-                m_lstTrustLocationValName.Clear();
+                m_lstTrustLocationKey.Clear();
 
                 // Registration of temporary folder. 
                 RegistTrustedFolderPath(GetTempFolderPath());
@@ -1578,38 +1578,38 @@ namespace PinPrintCom {
         /// <param name="szValue">Restriction path</param>
         private void RegistTrustedFolderPath(string szValue) {
             int i = 0;
-            string szValueName = "";
+            string szRegistPath = "";
             string szKey = "";
             // This scans the trusted-location subkeys Location0, Location1 and so on until it
             // finds one with no Path value. That first free index is where the new path is
             // written.
             while (true) {
                 szKey = string.Format(SECURITY_REGKEY, i);
-                szValueName = SystemUtil.GetRegistValue(RegistType.Current, szKey, SQCURITY_VALNM);
-                if (string.IsNullOrEmpty(szValueName)) {
+                szRegistPath = SystemUtil.GetRegistValue(RegistType.Current, szKey, SECURITY_VALNM);
+                if (string.IsNullOrEmpty(szRegistPath)) {
                     break;
                 }
                 // If the path is already registered, nothing is written or recorded. Only keys
                 // this instance created are later removed, so an existing entry is never deleted.
-                if (szValueName.Equals(szValue)) return;
+                if (szRegistPath.Equals(szValue)) return;
                 i++;
             }
 
             // There wasn't it because the key registered now.
-            SystemUtil.SetRegistValue(RegistType.Current, szKey, SQCURITY_VALNM, szValue);
+            SystemUtil.SetRegistValue(RegistType.Current, szKey, SECURITY_VALNM, szValue);
 
             // Delete after end.
-            m_lstTrustLocationValName.Add(szKey);
+            m_lstTrustLocationKey.Add(szKey);
         }
 
         /// <summary>
         /// Delete restriction path of pin-print.
         /// </summary>
         private void RemoveTrustedFolderPath() {
-            if (m_lstTrustLocationValName.Count > 0) {
-                foreach (string szValueName in m_lstTrustLocationValName) {
+            if (m_lstTrustLocationKey.Count > 0) {
+                foreach (string szKey in m_lstTrustLocationKey) {
                     // The whole LocationN subkey is removed, not just its Path value.
-                    SystemUtil.RemoveRegistSubKey(RegistType.Current, szValueName);
+                    SystemUtil.RemoveRegistSubKey(RegistType.Current, szKey);
                 }
             }
         }

@@ -23,7 +23,7 @@ namespace PinPrintCom
         private const string STYLE_NORMAL = "n";
         private const string STYLE_BOLD = "b";
         private const string STYLE_ITALIC = "i";
-        private const string STYLE_BOLC_ITALIC = "bi";
+        private const string STYLE_BOLD_ITALIC = "bi";
 
 
         // 未取得フォントのデフォルト値
@@ -209,7 +209,7 @@ namespace PinPrintCom
                         // 項目５では、斜体の化けない文字のフォントサイズレート
                         AddResouceValue(CreateKey(szName, saValue[1], STYLE_ITALIC), CalcRate(saValue[4]));
                         // 項目６では、太字＋斜体の化けない文字のフォントサイズレート
-                        AddResouceValue(CreateKey(szName, saValue[1], STYLE_BOLC_ITALIC), CalcRate(saValue[5]));
+                        AddResouceValue(CreateKey(szName, saValue[1], STYLE_BOLD_ITALIC), CalcRate(saValue[5]));
 
                         // フォント名を取得
                         if (!m_dicFontName.ContainsKey(szName))
@@ -242,7 +242,7 @@ namespace PinPrintCom
         {
             // The CSV is read in the system default encoding and rewritten as UTF-8 before
             // encrypting, matching the UTF-8 default of the StreamReader in Load.
-            ConvertToUUTF8(szCsvPath, szResFile);
+            ConvertToUTF8(szCsvPath, szResFile);
 
             byte[] arKey, arIv;
             // Key and IV are derived from the plain UTF-8 file before it is encrypted in place,
@@ -288,7 +288,7 @@ namespace PinPrintCom
                          以下、非公開関数
         *****************************************/
         // 文字コードを「シフトJIS」から「ＵＴＦ－８」に変換する
-        private void ConvertToUUTF8(string szFromFilePath, string szToFilePath)
+        private void ConvertToUTF8(string szFromFilePath, string szToFilePath)
         {
             List<string> lstBuf = new List<string>();
 
@@ -360,7 +360,7 @@ namespace PinPrintCom
 
             if(bBold == true && bItalic == true)
             {
-                szStyle = STYLE_BOLC_ITALIC;
+                szStyle = STYLE_BOLD_ITALIC;
             }
             else if (bBold)
             {
