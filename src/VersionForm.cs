@@ -132,8 +132,7 @@ namespace PinPrintCom
 		/// </summary>
 		string GetDisplayGuid(string szGuid)
 		{
-			string szCode = System.Guid.NewGuid().ToString().ToUpper();
-			szCode = szGuid.Replace("-", "");
+			string szCode = szGuid.Replace("-", "");
 			szCode = szCode.Remove(20);
 			szCode = string.Format("{0}-{1}-{2}-{3}", szCode.Substring(0,5), szCode.Substring(5,5), szCode.Substring(10,5), szCode.Substring(15,5));
 			return szCode;

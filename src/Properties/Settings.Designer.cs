@@ -234,7 +234,7 @@ namespace PinPrintCom.Properties
 			{
 				if (def is bool)
 				{
-					ret = (bool)bool.Parse((string)tmp);
+					ret = bool.Parse((string)tmp);
 				}
 				else
 				{
